@@ -202,7 +202,7 @@ public partial class Form1 : Form
 		resolutions = resolutions
 			.Select(text =>
 			{
-				string[] parts = text.Split(" x ", StringSplitOptions.TrimEntries);
+				string[] parts = text.Split(new[] { " x " }, StringSplitOptions.None);
 				return new { Text = text, Width = int.Parse(parts[0]), Height = int.Parse(parts[1]) };
 			})
 			.OrderByDescending(i => i.Width)
@@ -555,7 +555,7 @@ public partial class Form1 : Form
 		}
 
 		// Parses the text made by FormatResolutionText: 1920 x 1080 gives 1920 and 1080.
-		string[] parts = text.Split(" x ", StringSplitOptions.TrimEntries);
+		string[] parts = text.Split(new[] { " x " }, StringSplitOptions.None);
 		if (parts.Length != 2)
 		{
 			return false;
@@ -584,7 +584,7 @@ public partial class Form1 : Form
 		}
 
 		// Strips the percent sign, so 125% parses to 125.
-		text = text.Replace("%", string.Empty, StringComparison.OrdinalIgnoreCase).Trim();
+		text = text.Replace("%", string.Empty).Trim();
 		return int.TryParse(text, out scalePercent);
 	}
 
@@ -778,7 +778,7 @@ public partial class Form1 : Form
 		mode.dmPelsHeight = (uint)height;
 		mode.dmFields = DmPelsWidth | DmPelsHeight;
 		// Stores the mode and applies it at once. On failure the returned code is shown.
-		int result = ChangeDisplaySettingsEx(display.DeviceName, ref mode, nint.Zero, CdsUpdateRegistry | CdsReset, nint.Zero);
+		int result = ChangeDisplaySettingsEx(display.DeviceName, ref mode, IntPtr.Zero, CdsUpdateRegistry | CdsReset, IntPtr.Zero);
 		if (result == DispChangeSuccessful)
 		{
 			message = string.Empty;
@@ -929,7 +929,7 @@ public partial class Form1 : Form
 
 		paths = new DISPLAYCONFIG_PATH_INFO[pathCount];
 		modes = new DISPLAYCONFIG_MODE_INFO[modeCount];
-		if (QueryDisplayConfig(QdcOnlyActivePaths, ref pathCount, paths, ref modeCount, modes, nint.Zero) != ErrorSuccess)
+		if (QueryDisplayConfig(QdcOnlyActivePaths, ref pathCount, paths, ref modeCount, modes, IntPtr.Zero) != ErrorSuccess)
 		{
 			return false;
 		}
