@@ -101,7 +101,8 @@ public partial class Form1 : Form
 			// Numbering follows Screen.AllScreens order, so the first screen is shown with number
 			// 1.
 			string shortName = TF("DisplayShortFormat", "屏幕{0}", index + 1);
-			string primarySuffix = screen.Primary ? T("DisplayPrimarySuffix", " - 主屏") : string.Empty;
+			// LoadIni trims the leading space off an ini value, so the space is put back here.
+			string primarySuffix = screen.Primary ? " " + T("DisplayPrimarySuffix", " - 主屏").TrimStart() : string.Empty;
 			string displayName = $"{shortName} - {screen.Bounds.Width} x {screen.Bounds.Height}{primarySuffix}";
 			// A screen missing from the DisplayConfig map still gets an option, with a default
 			// adapter id, source 0 and HasDisplayConfigSource false. Scale calls for it then take

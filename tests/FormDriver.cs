@@ -51,6 +51,8 @@ public sealed class FormDriver : IDisposable
 		_ => [],
 	};
 
+	public object? Call(string method, params object?[] args) => typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, args.Select(arg => arg!.GetType()).ToArray(), null)!.Invoke(Form, args);
+
 	public void Choose(string combo, string item) => Get<ComboBox>(combo).SelectedItem = item;
 
 	/// <summary>The stand-in's stored line for display N: x y mode min-step cur-step max-step name.</summary>
