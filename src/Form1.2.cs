@@ -463,14 +463,17 @@ public partial class Form1 : Form
 			// shell is started. Any exception ends in the failure status message.
 			foreach (Process process in Process.GetProcessesByName("explorer"))
 			{
-				process.Kill();
-				process.WaitForExit(5000);
+				using (process)
+				{
+					process.Kill();
+					process.WaitForExit(5000);
+				}
 			}
 
 			Process.Start(new ProcessStartInfo("explorer.exe")
 			{
 				UseShellExecute = true
-			});
+			})?.Dispose();
 			labelStatus.Text = T("StatusExplorerRestarted", "资源管理器已重启");
 		}
 		catch (Exception ex)
