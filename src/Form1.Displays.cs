@@ -848,7 +848,7 @@ public partial class Form1 : Form
 		};
 
 		int result = DisplayConfigSetDeviceInfo(ref request);
-		if (result != (int)ErrorSuccess)
+		if (result != ErrorSuccess)
 		{
 			message = TF("StatusScaleApplyFailed", "缩放应用失败，错误码：{0}", result);
 			return false;
@@ -987,8 +987,8 @@ public partial class Form1 : Form
 		int result = DisplayConfigGetDeviceInfo(ref request);
 		// The inline buffer can carry trailing nulls. They are trimmed before the name is compared
 		// with Screen.DeviceName.
-		deviceName = result == (int)ErrorSuccess ? request.viewGdiDeviceName?.TrimEnd('\0') ?? string.Empty : string.Empty;
-		return result == (int)ErrorSuccess && !string.IsNullOrWhiteSpace(deviceName);
+		deviceName = result == ErrorSuccess ? request.viewGdiDeviceName?.TrimEnd('\0') ?? string.Empty : string.Empty;
+		return result == ErrorSuccess && !string.IsNullOrWhiteSpace(deviceName);
 	}
 
 	private bool TryGetDpiScalingInfo(LUID adapterId, uint sourceId, out DpiScalingInfo info)
@@ -1005,7 +1005,7 @@ public partial class Form1 : Form
 			}
 		};
 
-		if (DisplayConfigGetDeviceInfo(ref request) != (int)ErrorSuccess)
+		if (DisplayConfigGetDeviceInfo(ref request) != ErrorSuccess)
 		{
 			return false;
 		}

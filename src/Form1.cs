@@ -39,7 +39,7 @@ public partial class Form1
     /// the query describe the same set of active paths.
     /// </summary>
     private const uint QdcOnlyActivePaths = 0x00000002;
-    private const uint ErrorSuccess = 0;
+    private const int ErrorSuccess = 0;
     /// <summary>
     /// Ordered ladder of scale percentages. DisplayConfig reports and accepts scale as a step count
     /// relative to the recommended value, and the code converts between the two by index. With the
@@ -387,7 +387,7 @@ public partial class Form1
     private struct DISPLAYCONFIG_SOURCE_DEVICE_NAME
     {
         public DISPLAYCONFIG_DEVICE_INFO_HEADER header;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = DEVMODE.CchDevicename)]
         public string? viewGdiDeviceName;
     }
 
