@@ -302,7 +302,6 @@ public partial class Form1 : Form
 		// Names match case-insensitively, so saving under an existing name overwrites that
 		// profile.
 		DisplayProfile? existing = profiles.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-		bool isNewProfile = existing is null;
 		DisplayProfile? newProfile = null;
 		// The old values are kept so the in-memory profile can be restored if writing the file
 		// fails.
@@ -352,10 +351,7 @@ public partial class Form1 : Form
 			}
 			else
 			{
-				if (isNewProfile)
-				{
-					profiles.Remove(newProfile!);
-				}
+				profiles.Remove(newProfile!);
 			}
 
 			labelStatus.Text = TF("StatusProfileSaveFailed", "保存方案失败：{0}", saveError);
@@ -669,14 +665,8 @@ public partial class Form1 : Form
 						continue;
 					}
 
-					if (TrySetScalePercent(target, scalePercent, out string targetMessage))
-					{
-						messages.Add(PrefixDisplayMessage(target, targetMessage));
-					}
-					else
-					{
-						messages.Add(PrefixDisplayMessage(target, targetMessage));
-					}
+					TrySetScalePercent(target, scalePercent, out string targetMessage);
+					messages.Add(PrefixDisplayMessage(target, targetMessage));
 				}
 			}
 			else
@@ -686,12 +676,9 @@ public partial class Form1 : Form
 				{
 					messages.Add(T("StatusScaleUnchanged", "缩放未变化"));
 				}
-				else if (TrySetScalePercent(display, scalePercent, out string scaleMessage))
-				{
-					messages.Add(scaleMessage);
-				}
 				else
 				{
+					TrySetScalePercent(display, scalePercent, out string scaleMessage);
 					messages.Add(scaleMessage);
 				}
 			}
